@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using wcfWD;
-using WDServicio;
 using WDServicio.estructuras;
 using Xunit;
 
