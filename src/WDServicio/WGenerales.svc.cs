@@ -43,7 +43,7 @@ namespace WDServicio
                 GL_USUARIO usu = context.GL_USUARIO.Where(n => n.cUsuario == pUsuario).FirstOrDefault();
                 if (usu != null)
                 {
-                    if (usu.cSessionId.Trim() != pSession.Trim())
+                    if (usu.cSessionId.Trim() != pSession.Trim() || usu.cSessionId.Trim() == "")
                     {
                         return 8; //sesion invalida
                     }
@@ -118,7 +118,7 @@ namespace WDServicio
                 GL_USUARIO usu = context.GL_USUARIO.Where(n => n.cUsuario == pUsuario).FirstOrDefault();
                 if (usu != null)
                 {
-                    if (usu.cSessionId.Trim() != pSession.Trim())
+                    if (usu.cSessionId.Trim() != pSession.Trim() || usu.cSessionId.Trim() == "")
                     {
                         return 8; //sesion invalida
                     }
@@ -219,7 +219,7 @@ namespace WDServicio
                 GL_USUARIO usu = context.GL_USUARIO.Where(n => n.cUsuario == pUsuarioV).FirstOrDefault();
                 if (usu != null)
                 {
-                    if (usu.cSessionId.Trim() != pSession.Trim())
+                    if (usu.cSessionId.Trim() != pSession.Trim() || usu.cSessionId.Trim() == "")
                     {
                         return 8; //sesion invalida
                     }
@@ -470,7 +470,7 @@ namespace WDServicio
                 GL_USUARIO usu = context.GL_USUARIO.Where(n => n.cUsuario == pUsuario).FirstOrDefault();
                 if (usu != null)
                 {
-                    if (usu.cSessionId.Trim() != pSession.Trim())
+                    if (usu.cSessionId.Trim() != pSession.Trim() || usu.cSessionId.Trim() == "")
                     {
                         return blist;
                     }
@@ -515,7 +515,7 @@ namespace WDServicio
                 GL_USUARIO usu = context.GL_USUARIO.Where(n => n.cUsuario == pUsuario).FirstOrDefault();
                 if (usu != null)
                 {
-                    if (usu.cSessionId.Trim() != pSession.Trim())
+                    if (usu.cSessionId.Trim() != pSession.Trim() || usu.cSessionId.Trim() == "")
                     {
                         return Permisolist;
                     }
@@ -604,7 +604,7 @@ namespace WDServicio
                 GL_USUARIO usu = context.GL_USUARIO.Where(n => n.cUsuario == pUsuario).FirstOrDefault();
                 if (usu != null)
                 {
-                    if (usu.cSessionId.Trim() != pSession.Trim())
+                    if (usu.cSessionId.Trim() != pSession.Trim() || usu.cSessionId.Trim() == "")
                     {
                         return 8; //sesion invalida
                     }
@@ -767,7 +767,7 @@ namespace WDServicio
                 GL_USUARIO usu = context.GL_USUARIO.Where(n => n.cUsuario == pUsuario).FirstOrDefault();
                 if (usu != null)
                 {
-                    if (usu.cSessionId.Trim() != pSession.Trim())
+                    if (usu.cSessionId.Trim() != pSession.Trim() || usu.cSessionId.Trim() == "")
                     {
                         return Usuariolist;
                     }
@@ -813,7 +813,7 @@ namespace WDServicio
                 GL_USUARIO usu = context.GL_USUARIO.Where(n => n.cUsuario == pUsuario).FirstOrDefault();
                 if (usu != null)
                 {
-                    if (usu.cSessionId.Trim() != pSession.Trim())
+                    if (usu.cSessionId.Trim() != pSession.Trim() || usu.cSessionId.Trim() == "")
                     {
                         return Rollist;
                     }
@@ -850,7 +850,7 @@ namespace WDServicio
                 GL_USUARIO usu = context.GL_USUARIO.Where(n => n.cUsuario == pUsuario).FirstOrDefault();
                 if (usu != null)
                 {
-                    if (usu.cSessionId.Trim() != pSession.Trim())
+                    if (usu.cSessionId.Trim() != pSession.Trim() || usu.cSessionId.Trim() == "")
                     {
                         return PantallasList;
                     }
@@ -900,7 +900,7 @@ namespace WDServicio
                 GL_USUARIO usu = context.GL_USUARIO.Where(n => n.cUsuario == pUsuario).FirstOrDefault();
                 if (usu != null)
                 {
-                    if (usu.cSessionId.Trim() != pSession.Trim())
+                    if (usu.cSessionId.Trim() != pSession.Trim() || usu.cSessionId.Trim() == "")
                     {
                         return Bitacoralist;
                     }

@@ -196,7 +196,8 @@ namespace WDServicio.Pruebas
         [Fact]
         public void ControlDeSesionAdministrativo()
         {
-            foreach (var caso in new[] { Tuple.Create("admin", "OTRASESION", Estados.SessionInvalida), Tuple.Create("noexiste", sesion, Estados.UsuarioIncorrecto) })
+            crearUsuario("sinsesion", "N", "");
+            foreach (var caso in new[] { Tuple.Create("admin", "OTRASESION", Estados.SessionInvalida), Tuple.Create("sinsesion", "", Estados.SessionInvalida), Tuple.Create("noexiste", sesion, Estados.UsuarioIncorrecto) })
             {
                 Assert.Equal(caso.Item3, servicio.crearModifRol(0, "R", 0, caso.Item1, caso.Item2));
                 Assert.Equal(caso.Item3, servicio.crearModifPantalla(0, "", "", "", "", "", "", "", "", "", "", "", "", "", "", 0, caso.Item1, caso.Item2));
