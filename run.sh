@@ -22,7 +22,13 @@ instalar() {
 iniciar_postgres() {
     local version
     version=$(ls /usr/lib/postgresql | sort -n | tail -1)
-    pg_lsclusters -h | grep -q "^$version main .* online" || $sudo pg_ctlcluster "$version" main start
+    if ! pg_lsclusters -h | grep -q "^$version main .* online"; then
+        # un cierre brusco deja el candado del socket; si su PID ya es de otro proceso, PostgreSQL no arranca
+        for candado in /var/run/postgresql/.s.PGSQL.*.lock; do
+            [ -f "$candado" ] && [ "$(cat "/proc/$($sudo head -1 "$candado")/comm" 2>/dev/null)" != postgres ] && $sudo rm -f "$candado"
+        done || true
+        $sudo pg_ctlcluster "$version" main start
+    fi
     $sudo runuser -u postgres -- psql -qtc "SELECT 1 FROM pg_roles WHERE rolname='webdesktop'" | grep -q 1 \
         || $sudo runuser -u postgres -- psql -qc "CREATE ROLE webdesktop LOGIN PASSWORD 'webdesktop'"
 }
