@@ -45,11 +45,11 @@ namespace WDServicio
                 {
                     if (usu.cSessionId.Trim() != pSession.Trim() || usu.cSessionId.Trim() == "")
                     {
-                        return 8; //sesion invalida
+                        return Estados.SessionInvalida; //sesion invalida
                     }
                 }
                 else
-                    return 3; //no existe usuario
+                    return Estados.UsuarioIncorrecto; //no existe usuario
 
                 if (pAccion == 0) //insertar registro
                 {
@@ -59,7 +59,7 @@ namespace WDServicio
                     context.SaveChanges();
                     
                     funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "rol", strErrorL, "CORRECTO");
-                    return 1;
+                    return Estados.Success;
                 }
                 else if (pAccion == 1)//actualizar
                 {
@@ -72,9 +72,9 @@ namespace WDServicio
                         context.SaveChanges();
                         
                         funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "rol", strErrorL, "CORRECTO");
-                        return 1;
+                        return Estados.Success;
                     }
-                    return 2;//no existe rol
+                    return Estados.NoExistenDatos;//no existe rol
                 }
                 else //eliminar
                 {
@@ -87,15 +87,15 @@ namespace WDServicio
                         context.SaveChanges();
                         
                         funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "rol", strErrorL, "CORRECTO");
-                        return 1;
+                        return Estados.Success;
                     }
-                    return 2;
+                    return Estados.NoExistenDatos;
                 }
             }
             catch (Exception ex)
             {
                 funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "rol", strErrorL, ex.Message);
-                return 0;
+                return Estados.Error;
             }
             finally
             {
@@ -120,11 +120,11 @@ namespace WDServicio
                 {
                     if (usu.cSessionId.Trim() != pSession.Trim() || usu.cSessionId.Trim() == "")
                     {
-                        return 8; //sesion invalida
+                        return Estados.SessionInvalida; //sesion invalida
                     }
                 }
                 else
-                    return 3; //no existe usuario
+                    return Estados.UsuarioIncorrecto; //no existe usuario
 
                 if (pAccion == 0) //insertar registro
                 {
@@ -146,7 +146,7 @@ namespace WDServicio
                     context.GL_PANTALLA.Add(pant);
                     context.SaveChanges();
                     funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "pantalla", strErrorL, "CORRECTO");
-                    return 1;
+                    return Estados.Success;
                 }
                 else if (pAccion == 1)//actualizar
                 {
@@ -171,9 +171,9 @@ namespace WDServicio
                         pant.cDireccion = pDireccion;
                         context.SaveChanges();
                         funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "pantalla", strErrorL, "CORRECTO");
-                        return 1;
+                        return Estados.Success;
                     }
-                    return 2;//no existe pantalla
+                    return Estados.NoExistenDatos;//no existe pantalla
                 }
                 else //eliminar
                 {
@@ -185,15 +185,15 @@ namespace WDServicio
                         context.GL_PANTALLA.Remove(pant);
                         context.SaveChanges();
                         funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "pantalla", strErrorL, "CORRECTO");
-                        return 1;
+                        return Estados.Success;
                     }
-                    return 2;
+                    return Estados.NoExistenDatos;
                 }
             }
             catch (Exception ex)
             {
                 funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "pantalla", strErrorL, ex.Message);
-                return 0;
+                return Estados.Error;
             }
             finally
             {
@@ -221,17 +221,17 @@ namespace WDServicio
                 {
                     if (usu.cSessionId.Trim() != pSession.Trim() || usu.cSessionId.Trim() == "")
                     {
-                        return 8; //sesion invalida
+                        return Estados.SessionInvalida; //sesion invalida
                     }
                 }
                 else
-                    return 3; //no existe usuario
+                    return Estados.UsuarioIncorrecto; //no existe usuario
 
                 if (pAccion == 0) //insertar registro
                 {
                     GL_USUARIO usu2 = context.GL_USUARIO.Where(n => n.cUsuario == pUsuario).FirstOrDefault();
                     if (usu2 != null)
-                        return 9; //usuario existe
+                        return Estados.DatosDuplicados; //usuario existe
                     usu2 = new GL_USUARIO();
                     usu2.cNombre = pNomUsu.Trim();
                     usu2.cContrasena = "";
@@ -248,7 +248,7 @@ namespace WDServicio
                     context.GL_USUARIO.Add(usu2);
                     context.SaveChanges();
                     funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "usuario", strErrorL, "CORRECTO");
-                    return 1;
+                    return Estados.Success;
                 }
                 else //actualizar
                 {
@@ -266,15 +266,15 @@ namespace WDServicio
                         usu2.cLActive = pActive.Trim();
                         context.SaveChanges();
                         funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "usuario", strErrorL, "CORRECTO");
-                        return 1;
+                        return Estados.Success;
                     }
-                    return 2;//no existe usuario
+                    return Estados.NoExistenDatos;//no existe usuario
                 }
             }
             catch (Exception ex)
             {
                 funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "usuario", strErrorL, ex.Message);
-                return 0;
+                return Estados.Error;
             }
             finally
             {
@@ -302,25 +302,25 @@ namespace WDServicio
                     {
                         if (!hash.VerifyHash(pContrasenaAnt.Trim(), usu.cContrasena.Trim()))
                         {
-                            return 7; //contraseña incorrecta
+                            return Estados.VerificaContIncorrecta; //contraseña incorrecta
                         }
                     }
                     if (usu.cContrasena.Trim()!="")
                         if (hash.VerifyHash(pContrasenaAct.Trim(), usu.cContrasena.Trim())) //comparar que no sea la misma contrasena
-                        return 10;
+                        return Estados.ContrasenaIgual;
                     usu.cContrasena = hash.ComputeHash(pContrasenaAct.Trim(), null);
                     usu.dFechaCambio = DateTime.Now;
                     context.SaveChanges();
                     
                     funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "login", strErrorL, "CORRECTO");
-                    return 1;
+                    return Estados.Success;
                 }
-                return 3;
+                return Estados.UsuarioIncorrecto;
             }
             catch (Exception ex)
             {
                 funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "login", strErrorL, ex.Message);
-                return 0;
+                return Estados.Error;
             }
             finally
             {
@@ -351,7 +351,7 @@ namespace WDServicio
                     if (user.nActivo == 0)
                     {
                         usuario.cSession = "";
-                        usuario.nRespuesta = 11; //usuario inactivo
+                        usuario.nRespuesta = Estados.UsuarioInactivo; //usuario inactivo
                         usuario.cnomUsuario = "";
                         usuario.idRol = 0;
                         funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "login", strErrorL, "usuario inactivo");
@@ -363,7 +363,7 @@ namespace WDServicio
                             if (user.cContrasena.Trim() == "") //CONTRASENA VENCIO
                             {
                                 usuario.cSession = "";
-                                usuario.nRespuesta = 5;
+                                usuario.nRespuesta = Estados.ContrasenaVencida;
                                 usuario.cnomUsuario = "";
                                 usuario.idRol = 0;
                                 funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "login", strErrorL, "contraseña vencida");
@@ -372,7 +372,7 @@ namespace WDServicio
                             if (user.cLActive == "S")
                             {
                                 usuario.cSession = "";
-                                usuario.nRespuesta = 13;
+                                usuario.nRespuesta = Estados.LogPassNoAutorizado;
                                 usuario.cnomUsuario = "";
                                 usuario.idRol = 0;
                                 funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "login", strErrorL, "Usuario no está autorizado para ingresar con datos de base de datos");
@@ -381,7 +381,7 @@ namespace WDServicio
                             if (!hash.VerifyHash(pContrasenaAct.Trim(), user.cContrasena))
                             {
                                 usuario.cSession = "";
-                                usuario.nRespuesta = 4; //contraseña incorrecta
+                                usuario.nRespuesta = Estados.ContrasenaIncorrecta; //contraseña incorrecta
                                 usuario.cnomUsuario = "";
                                 usuario.idRol = 0;
                                 funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "login", strErrorL, "contraseña incorrecta");
@@ -390,7 +390,7 @@ namespace WDServicio
                             if ((hoy - user.dFechaCambio).TotalDays > 20)
                             {
                                 usuario.cSession = "";
-                                usuario.nRespuesta = 5; //contraseña vencida
+                                usuario.nRespuesta = Estados.ContrasenaVencida; //contraseña vencida
                                 usuario.cnomUsuario = "";
                                 usuario.idRol = 0;
                                 funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "login", strErrorL, "contraseña vencida");
@@ -402,7 +402,7 @@ namespace WDServicio
                             if (user.cLActive == "N")
                             {
                                 usuario.cSession = "";
-                                usuario.nRespuesta = 12;
+                                usuario.nRespuesta = Estados.LogActiveNoAutorizado;
                                 usuario.cnomUsuario = "";
                                 usuario.idRol = 0;
                                 funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "login", strErrorL, "Usuario no está autorizado para ingresar con datos de active directory");
@@ -411,7 +411,7 @@ namespace WDServicio
                             if (!principalContext.ValidateCredentials(pUsuario.Trim(), pContrasenaAct.Trim()))
                             {
                                 usuario.cSession = "";
-                                usuario.nRespuesta = 4; //contraseña incorrecta
+                                usuario.nRespuesta = Estados.ContrasenaIncorrecta; //contraseña incorrecta
                                 usuario.cnomUsuario = "";
                                 usuario.idRol = 0;
                                 funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "login", strErrorL, "contraseña incorrecta");
@@ -422,7 +422,7 @@ namespace WDServicio
                         user.cSessionId = numero;
                         context.SaveChanges();
                         usuario.cSession = numero;
-                        usuario.nRespuesta = 1;
+                        usuario.nRespuesta = Estados.Success;
                         usuario.cnomUsuario = user.cNombre;
                         usuario.idRol = user.nid_rol;
                       
@@ -432,7 +432,7 @@ namespace WDServicio
                 else
                 {
                     usuario.cSession = "";
-                    usuario.nRespuesta = 3; //usuario no existe
+                    usuario.nRespuesta = Estados.UsuarioIncorrecto; //usuario no existe
                     funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "login", strErrorL, "USUARIO NO EXISTE");
                 }
 
@@ -441,7 +441,7 @@ namespace WDServicio
             catch (Exception ex)
             {
                 usuario.cSession = "";
-                usuario.nRespuesta = 0;
+                usuario.nRespuesta = Estados.Error;
                 funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "login", strErrorL, ex.Message);
                 return usuario;
             }
@@ -606,11 +606,11 @@ namespace WDServicio
                 {
                     if (usu.cSessionId.Trim() != pSession.Trim() || usu.cSessionId.Trim() == "")
                     {
-                        return 8; //sesion invalida
+                        return Estados.SessionInvalida; //sesion invalida
                     }
                 }
                 else
-                    return 3; //no existe usuario
+                    return Estados.UsuarioIncorrecto; //no existe usuario
 
                 if (pAccion == 0) //insertar registro
                 {
@@ -626,7 +626,7 @@ namespace WDServicio
                     context.SaveChanges();
                     
                     funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "permiso", strErrorL + " " + pUsuario.Trim(), "CORRECTO");
-                    return 1;
+                    return Estados.Success;
                 }
                 else if (pAccion == 1)//actualizar
                 {
@@ -643,9 +643,9 @@ namespace WDServicio
                         context.SaveChanges();
                         
                         funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "permiso", strErrorL + " " + pUsuario.Trim(), "CORRECTO");
-                        return 1;
+                        return Estados.Success;
                     }
-                    return 2;//no existe permiso
+                    return Estados.NoExistenDatos;//no existe permiso
                 }
                 else //eliminar
                 {
@@ -658,15 +658,15 @@ namespace WDServicio
                         context.SaveChanges();
                         
                         funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "permiso", strErrorL + " " + pUsuario.Trim(), "CORRECTO");
-                        return 1;
+                        return Estados.Success;
                     }
-                    return 2;
+                    return Estados.NoExistenDatos;
                 }
             }
             catch (Exception ex)
             {
                 funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "permiso", strErrorL + pUsuario.Trim(), ex.Message);
-                return 0;
+                return Estados.Error;
             }
             finally
             {
@@ -688,21 +688,21 @@ namespace WDServicio
                 if (usu != null)
                 {
                     if (usu.cSessionId.Trim() == "")
-                        return 8; 
+                        return Estados.SessionInvalida; 
                     if (usu.cSessionId.Trim() != pSession.Trim())
                     {
-                        return 8; 
+                        return Estados.SessionInvalida; 
                     }
                     else
-                        return 1;
+                        return Estados.Success;
                 }
                 else
-                    return 3;
+                    return Estados.UsuarioIncorrecto;
             }
             catch (Exception ex)
             {
                 funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "validar sesion", strErrorL, ex.Message);
-                return 0;
+                return Estados.Error;
             }
             finally
             {
@@ -726,27 +726,27 @@ namespace WDServicio
                     if (usu.cSessionId.Trim() != pSession.Trim() || usu.cSessionId.Trim() == "")
                     {                        
                         funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "cerrar sesion", strErrorL, "NO SE PUEDO CERRAR SESION, LA SESION NO EXISTE");
-                        return 8; //sesion invalida
+                        return Estados.SessionInvalida; //sesion invalida
                     }
                     else
                     { 
                         usu.cSessionId ="";
                         context.SaveChanges();                        
                         funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "cerrar sesion", strErrorL, "CORRECTO");
-                        return 1; 
+                        return Estados.Success; 
                     }
                 }
                 else
                 {                    
                     funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "cerrar sesion", strErrorL, "NO SE PUEDO CERRAR SESION, EL USUARIO NO EXISTE");
-                    return 3; 
+                    return Estados.UsuarioIncorrecto; 
 
                 }
             }
             catch (Exception ex)
             {
                 funciones.Bitacora.registraBitacora(pUsuario, DateTime.Now, "cerrar sesion", strErrorL, ex.Message);
-                return 0;
+                return Estados.Error;
             }
             finally
             {
